@@ -36,7 +36,7 @@ internal static class Program
             {
                 Run(line.Trim().Split(' '), line.Trim());
             }
-            catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is InvalidOperationException)
             {
                 Console.WriteLine(Usage);
             }
@@ -97,7 +97,11 @@ internal static class Program
             case "reward":
             case "redeem":
                 int color = int.Parse(word[1]);
-                if (_bank.tokens == null) throw new ArgumentException("not loaded");
+                if (_bank.tokens == null)
+                {
+                    Console.WriteLine("the game has not loaded its tokens yet");
+                    break;
+                }
                 string answer = "done";
                 if (word[0] == "reward") _bank.Reward(color);
                 else answer = _bank.Redeem(color).ToString();
@@ -147,6 +151,7 @@ internal static class Program
     // the Nth thing (a number before more text, default 1) that the last frame drew with that text
     private static Drawn Target(string[] word, int at)
     {
+        if (word.Length <= at) throw new FormatException();
         int n = 1;
         if (word.Length > at + 1 && int.TryParse(word[at], out var picked))
         {

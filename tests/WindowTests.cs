@@ -89,18 +89,20 @@ public class WindowTests : World
         Cursor.lockState = CursorLockMode.Locked;
         Frame();
         Assert.True(Cursor.lockState == CursorLockMode.None && Cursor.visible);
-        Press(KeyCode.F7);
+        Key(KeyCode.F7);
         Assert.False(Cursor.visible);
         Assert.Equal(0f, cursor.unlockTimer);
+        Key(KeyCode.F7, EventType.KeyUp);
 
         var page = new GameObject("Menu Page").AddComponent<MenuPage>();
         MenuManager.instance.currentMenuPage = page;
         Press(KeyCode.F7);
-        Press(KeyCode.F7);
+        Key(KeyCode.F7);
         Assert.Equal(0.1f, cursor.unlockTimer);
+        Key(KeyCode.F7, EventType.KeyUp);
         Object.Destroy(page.gameObject);
         Press(KeyCode.F7);
-        Press(KeyCode.F7);
+        Key(KeyCode.F7);
         Assert.Equal(0f, cursor.unlockTimer);
     }
 
@@ -153,7 +155,7 @@ public class WindowTests : World
         Type("a0257");
         Assert.Equal(new[] { "1", "257", "1", "1" }, Fields);
         Key(KeyCode.Return);
-        Type("9");
+        Key(KeyCode.Backspace);
         Click("Add", 2);
         Frame();
         Assert.Equal(257, Tokens.NormalCount(1));
