@@ -133,6 +133,7 @@ public class WindowTests : World
         Click("Infinite", 2);
         Click("Infinite", 3);
         Frame();
+        // one tick, in the box of the third row (each row draws two empty boxes)
         Assert.Single(Engine.LastFrame, d => d.Text == "[texture 64x64]" && d.Rect.y == Find("", 5).Rect.y);
         Assert.Contains("InfiniteColor = 2", SettingsFile);
         Assert.True(Bank.Redeem(2));
