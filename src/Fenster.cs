@@ -250,7 +250,7 @@ namespace TokenManager
             }
 
             // the hotkey may move while the window is open, so act on its current value
-            if (e.type == EventType.KeyDown && e.keyCode == Plugin.Taste.Value)
+            if (e.type == EventType.KeyDown && e.keyCode == Plugin.WindowKey.Value)
             {
                 // KeyDown repeats while the key is held down; only the first one toggles, until
                 // the matching KeyUp.
@@ -261,7 +261,7 @@ namespace TokenManager
                 }
                 e.Use();
             }
-            else if (e.type == EventType.KeyUp && e.keyCode == Plugin.Taste.Value)
+            else if (e.type == EventType.KeyUp && e.keyCode == Plugin.WindowKey.Value)
             {
                 _keyHeld = false;
             }
@@ -433,7 +433,7 @@ namespace TokenManager
             }
             // Middle of the line between the two buttons
             GUILayout.FlexibleSpace();
-            GUILayout.Label(string.Format("{0} = close", Plugin.Taste.Value), _keyHintStyle, GUILayout.Height(30f));
+            GUILayout.Label(string.Format("{0} = close", Plugin.WindowKey.Value), _keyHintStyle, GUILayout.Height(30f));
             GUILayout.Space(12f);
             if (GUILayout.Button("Close", _outlineStyle, GUILayout.Width(100f), GUILayout.Height(30f)))
             {

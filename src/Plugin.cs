@@ -15,7 +15,7 @@ namespace TokenManager
         internal static Plugin Instance;
 
         // config entries
-        internal static ConfigEntry<KeyCode> Taste;
+        internal static ConfigEntry<KeyCode> WindowKey;
         internal static ConfigEntry<int> DeleteHoldTime;
 
         private void Awake()
@@ -23,7 +23,7 @@ namespace TokenManager
             Log = Logger;
             Instance = this;
 
-            Taste = Config.Bind("General", "Window Key", KeyCode.F7, "Key to open/close the window");
+            WindowKey = Config.Bind("General", "Window Key", KeyCode.F7, "Key to open/close the window");
             DeleteHoldTime = Config.Bind("General", "Delete Hold Time", 800,
                 new ConfigDescription("How long (in ms) you have to hold the × button or \"Delete all tokens\" to delete (0 - 2000, in steps of 50). 0 = delete with one click.",
                     new AcceptableValueRange<int>(0, 2000)));
@@ -45,7 +45,7 @@ namespace TokenManager
             go.hideFlags = HideFlags.HideAndDontSave;
             go.AddComponent<Fenster>();
 
-            Log.LogInfo($"TokenManager loaded. Window key: {Taste.Value}");
+            Log.LogInfo($"TokenManager loaded. Window key: {WindowKey.Value}");
         }
 
         /// <summary>
