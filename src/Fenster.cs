@@ -298,7 +298,7 @@ namespace TokenManager
 
             // The id must not match any other GUI.Window in the game. The returned rect carries
             // the drag.
-            _rect = GUI.Window(733207, _rect, Zeichnen, "Token<color=#FF8C00>Manager</color>", _windowStyle);
+            _rect = GUI.Window(733207, _rect, DrawWindow, "Token<color=#FF8C00>Manager</color>", _windowStyle);
         }
 
         private void HandleQueued()
@@ -389,7 +389,7 @@ namespace TokenManager
             return kept.ToString();
         }
 
-        private void Zeichnen(int id)
+        private void DrawWindow(int id)
         {
             Event e = Event.current;
 
