@@ -216,16 +216,16 @@ namespace TokenManager
             // stays null, and every user of these fields allows for null.
             if (_lookupDone) return;
             _lookupDone = true;
-            Type manager = AccessTools.TypeByName("CursorManager");
-            _cursorInstance = manager != null ? manager.GetField("instance", AllStatic) : null;
-            _cursorTimer = manager != null ? manager.GetField("unlockTimer", AllInst) : null;
-            Type menu = AccessTools.TypeByName("MenuCursor");
-            _menuCursorInstance = menu != null ? menu.GetField("instance", AllStatic) : null;
-            _menuCursorHide = menu != null ? AccessTools.Method(menu, "OverrideHide") : null;
-            _menuCursorHideReset = menu != null ? AccessTools.Method(menu, "OverrideHideReset") : null;
-            Type manu = AccessTools.TypeByName("MenuManager");
-            _menuInstance = manu != null ? manu.GetField("instance", AllStatic) : null;
-            _menuCurrentPage = manu != null ? manu.GetField("currentMenuPage", AllInst) : null;
+            Type cursorManager = AccessTools.TypeByName("CursorManager");
+            _cursorInstance = cursorManager != null ? cursorManager.GetField("instance", AllStatic) : null;
+            _cursorTimer = cursorManager != null ? cursorManager.GetField("unlockTimer", AllInst) : null;
+            Type menuCursor = AccessTools.TypeByName("MenuCursor");
+            _menuCursorInstance = menuCursor != null ? menuCursor.GetField("instance", AllStatic) : null;
+            _menuCursorHide = menuCursor != null ? AccessTools.Method(menuCursor, "OverrideHide") : null;
+            _menuCursorHideReset = menuCursor != null ? AccessTools.Method(menuCursor, "OverrideHideReset") : null;
+            Type menuManager = AccessTools.TypeByName("MenuManager");
+            _menuInstance = menuManager != null ? menuManager.GetField("instance", AllStatic) : null;
+            _menuCurrentPage = menuManager != null ? menuManager.GetField("currentMenuPage", AllInst) : null;
         }
 
         private void CancelHold()
